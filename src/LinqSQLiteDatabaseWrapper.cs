@@ -15,6 +15,12 @@ namespace TELTATRO.SQLiteKit
 		{
 			get
 			{
+				// A wrapper that does not share hands back its own context.
+				if(!ShareDataContexts)
+				{
+					return mDataContext;
+				}
+				
 				// No connection means no key, so no context is created or cached.
 				string key = ContextKey;
 				if(key == null)
@@ -60,9 +66,9 @@ namespace TELTATRO.SQLiteKit
 				string key = null;
 				if(Connection != null)
 				{
-					// The key is the hash of the connection string, so wrappers for the same file
-					// share one entry; distinct strings that hash alike would share it too.
-					key = Connection.ConnectionString.GetHashCode().ToString("x");
+					// The key is the connection string, so wrappers for the same file share one
+					// entry.
+					key = Connection.ConnectionString;
 				}
 				return key;
 			}
@@ -150,13 +156,11 @@ namespace TELTATRO.SQLiteKit
 						{
 							// infamous DataContext INTERNAL/race condition workaround
 						}
-						finally
-						{
-							// Cleared even when Dispose throws, so a later Connect builds a new
-							// context.
-							mDataContext = null;
-						}
 					}
+					
+					// Cleared on every release, even when Dispose throws, so a later Connect
+					// takes a new hold.
+					mDataContext = null;
 				}
 			}
 		}

@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 
 using TELTATRO.CoreKit;
+using TELTATRO.LinqKit;
 using Xunit;
 
 namespace TELTATRO.SQLiteKit.Tests
@@ -135,5 +136,41 @@ namespace TELTATRO.SQLiteKit.Tests
 			Assert.Null(db.DataContext.Transaction);
 			Assert.Equal(1, db.Count());
 		}
+
+		[Fact]
+		public void RenewsAndSetsTheDataContext()
+		{
+			var db = new Wrapper(new TestUrl());
+			var old = db.DataContext;
+			db.RenewDataContext();
+			Assert.NotSame(old, db.DataContext);
+			Assert.Equal(0, db.Count());
+			var dc = new SharedDataContext(db.Connection);
+			db.SetDataContext(dc);
+			Assert.Same(dc, db.DataContext);
+			var shared = new Wrapper(new TestUrl(), true);
+			Assert.Throws<InvalidOperationException>(() => shared.RenewDataContext());
+			Assert.Throws<InvalidOperationException>(() => shared.SetDataContext(dc));
+		}
+
+		[Fact]
+		public void SharesOneDataContextPerDatabase()
+		{
+			var url = new TestUrl();
+			var a = new Wrapper(url, true);
+			var b = new Wrapper(url, true);
+			var dc = b.DataContext;
+			Assert.Same(a.DataContext, dc);
+			Assert.Equal(2, dc.RefCount);
+			a.Close();
+			Assert.Equal(0, b.Count());
+			a.Connect();
+			Assert.True(a.IsOpen);
+			Assert.NotSame(a.DataContext, new Wrapper(new TestUrl(), true).DataContext);
+			a.Close();
+			b.Close();
+			Assert.NotSame(dc, new Wrapper(url, true).DataContext);
+		}
+
 	}
 }

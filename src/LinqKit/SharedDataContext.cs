@@ -11,11 +11,11 @@ namespace TELTATRO.LinqKit
 		private readonly DbConnection mConnection;
 
 		/// <summary>
-		/// The key its wrappers file it under, made from the connection string.
+		/// The key its wrappers file it under: the connection string.
 		/// </summary>
 		public string Key
 		{
-			get { return mConnection.ConnectionString.GetHashCode().ToString("x"); }
+			get { return mConnection.ConnectionString; }
 		}
 
 		public int RefCount
