@@ -172,5 +172,12 @@ namespace TELTATRO.SQLiteKit.Tests
 			Assert.NotSame(dc, new Wrapper(url, true).DataContext);
 		}
 
+		[Fact]
+		public void LocalizedStringsFallBackToTheGivenString()
+		{
+			Assert.Equal("x", LocalizedStrings.Get(1, "x"));
+			Assert.Equal("x", LocalizedStrings.Get(new StringList { "de", "en" }, 1, "x"));
+			Assert.Equal("x", LocalizedStrings.GetSL(1, "x"));
+		}
 	}
 }
