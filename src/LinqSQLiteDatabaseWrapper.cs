@@ -21,9 +21,9 @@ namespace TELTATRO.SQLiteKit
 					return mDataContext;
 				}
 				
-				// No connection means no key, so no context is created or cached.
+				// No open connection means no context is created, cached or held.
 				string key = ContextKey;
-				if(key == null)
+				if(key == null || !IsOpen)
 				{
 					return null;
 				}
@@ -84,7 +84,7 @@ namespace TELTATRO.SQLiteKit
 				return smDataContexts;
 			}
 		}
-		private static Dictionary<string, SharedDataContext> smDataContexts;
+		private static Dictionary<string, SharedDataContext> smDataContexts = new Dictionary<string, SharedDataContext>();
 		private SharedDataContext mDataContext;
         	
 		public LinqSQLiteDatabaseWrapper(IUrl url) : base(url)

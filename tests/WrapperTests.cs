@@ -164,6 +164,7 @@ namespace TELTATRO.SQLiteKit.Tests
 			Assert.Equal(2, dc.RefCount);
 			a.Close();
 			Assert.Equal(0, b.Count());
+			Assert.Null(a.DataContext);
 			a.Connect();
 			Assert.True(a.IsOpen);
 			Assert.NotSame(a.DataContext, new Wrapper(new TestUrl(), true).DataContext);
