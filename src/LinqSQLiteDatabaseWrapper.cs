@@ -23,7 +23,7 @@ namespace TELTATRO.SQLiteKit
 				
 				// No open connection means no context is created, cached or held.
 				string key = ContextKey;
-				if(key == null || !IsOpen)
+				if(!IsOpen)
 				{
 					return null;
 				}
