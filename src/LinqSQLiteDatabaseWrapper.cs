@@ -198,8 +198,7 @@ namespace TELTATRO.SQLiteKit
 			{
 				mDataContext.Dispose();
 			}
-			var newDc = CreateDataContext();
-			SetDataContext(newDc);
+			SetDataContext(CreateDataContext());
 		}
 		
 		public virtual void SetDataContext(SharedDataContext dc)
